@@ -1,0 +1,11 @@
+namespace CyriLix
+{
+	internal enum BlobType : short 
+	{
+		Signature = 1,
+		CommonKey,
+		SessionKey,
+		PublicKey,
+		Data
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace CyriLix
+{
+    public enum Comparison
+	{
+		LT,
+		LE,
+		EQ,
+		NE,
+		GE,
+		GT,
+	}
+}

@@ -1,0 +1,6 @@
+using System.Xml;
+
+namespace CyriLix
+{
+	internal delegate bool LicNodeDelegate(XmlNode node);
+}
