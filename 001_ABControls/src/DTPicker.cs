@@ -132,6 +132,7 @@ namespace ABControls
         /// Field order and short width follow the native SYSTEMTIME layout of eight 16-bit values.
         /// Reordering or widening a field shifts every value the control writes back.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
         private class SystemTime
         {
             public short Year;
@@ -221,6 +222,24 @@ namespace ABControls
             {
                 DateTime returnValue = getDTP_Time();
                 return returnValue;
+            }
+        }
+
+        /// <summary>
+        /// Only the date part is sent; the time fields stay zero.
+        /// </summary>
+        public void DTPicker_SetDate(DateTime newDate)
+        {
+            SystemTime ourTime = new SystemTime();
+            ourTime.Year = (short)newDate.Year;
+            ourTime.Month = (short)newDate.Month;
+            ourTime.DayOfWeek = (short)newDate.DayOfWeek;
+            ourTime.Day = (short)newDate.Day;
+            try {
+                // wParam 0 is GDT_VALID: the control takes the date given.
+                SendMessageSystemTime(DTPr_hWnd, DTM_SETSYSTEMTIME, 0, ourTime);
+            }
+            catch (Exception ex) {
             }
         }
 

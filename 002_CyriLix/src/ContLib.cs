@@ -11,10 +11,6 @@ using CyriLix;
 
 namespace CyriLix
 {
-	// Delegate used for custom event in LicenseValidator class
-	public delegate void RegistrationEventHandler(Object sender, Control ctrl, ref string title);
-	
-
 	//*************************************************************
 	
 	public class LicenseValidator
@@ -57,16 +53,14 @@ namespace CyriLix
 		
 		internal static string GetLicensePath(MelnoBex lic, Assembly ass)
 		{
-			string path = Path.GetDirectoryName(ass.GetName().CodeBase);
-			Uri uri = new Uri(path);
-			return (uri.LocalPath + GetLicenseName(ass));
+			string path = Path.GetDirectoryName(new Uri(ass.GetName().CodeBase).LocalPath);
+			return (path + GetLicenseName(ass));
 		}
 
 		private static string GetLocalLicensePath(Assembly ass)
 		{
-			string path = Path.GetDirectoryName(ass.GetName().CodeBase);
-			Uri uri = new Uri(path);
-			return (uri.LocalPath + GetLicenseName(ass));
+			string path = Path.GetDirectoryName(new Uri(ass.GetName().CodeBase).LocalPath);
+			return (path + GetLicenseName(ass));
 		}
 
 		/// <summary>

@@ -67,6 +67,12 @@ namespace CyriLix
 			public const uint HP_HASHVAL =		0x0002;
 			public const uint HP_HASHSIZE =		0x0004;
 
+			public enum HashParamType : uint
+			{
+				HP_HASHVAL = WinApi.HP_HASHVAL,
+				HP_HASHSIZE = WinApi.HP_HASHSIZE
+			}
+
 			//DLL imports (CryptDll Win-API library redirects to platform-specific library)
 			private const string CryptDll = "coredll.dll";
 

@@ -18,6 +18,14 @@ namespace CyriLix
         public const uint	HKEY_LOCAL_MACHINE = 0x80000002;
         public const uint	HKEY_USERS        = 0x80000003;
 
+		public enum REG_ROOT : uint
+		{
+			HKEY_CLASSES_ROOT = Registry.HKEY_CLASSES_ROOT,
+			HKEY_CURRENT_USER = Registry.HKEY_CURRENT_USER,
+			HKEY_LOCAL_MACHINE = Registry.HKEY_LOCAL_MACHINE,
+			HKEY_USERS = Registry.HKEY_USERS
+		}
+
 		public const uint REG_CREATED_NEW_KEY = 1;
 		public const uint REG_OPENED_EXISTING_KEY = 2;
 

@@ -26,7 +26,7 @@ namespace PDAChannels
 			selection = 0;
 			// The file sits beside the executable. A missing or malformed file makes the
 			// constructor throw.
-			file = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) +
+			file = Path.GetDirectoryName(new System.Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) +
 				   @"\" + fname;
 			XmlTextReader reader = new XmlTextReader(file);
 			doc.Load(reader);

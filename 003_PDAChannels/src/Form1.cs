@@ -366,7 +366,7 @@ namespace PDAChannels {
 			this.browser1.NoSelection = false;
 			this.browser1.NoSounds = false;
 			this.browser1.Size = new System.Drawing.Size(240, 124);
-			this.browser1.TextSize = CyroTo.Controls.ZoomLevel.NOTSET;
+			this.browser1.TextSize = CyroTo.Controls.ZoomLevel.Default;
 			this.browser1.DocumentComplete += new CyroTo.Controls.BrowserEventHandler(this.browser1_DocumentComplete);
 			// 
 			// NewsScroll
