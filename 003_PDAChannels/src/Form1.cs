@@ -860,7 +860,9 @@ namespace PDAChannels {
 				return;
 			}
 
-			tabControl1.SelectedIndex = 0; // Force to initial tab
+			// Setting SelectedIndex to the index it already has raises no SelectedIndexChanged, so
+			// the initial tab is set up here.
+			Tab_SelChanged(tabControl1, EventArgs.Empty); // Force to initial tab
 		}
 
 		private void PopulateComboBoxes()
