@@ -818,10 +818,11 @@ namespace PDAChannels {
 		private void Form1_Load(object sender, System.EventArgs e)
 		{
 			// The constructor returned early, so the favorites and licence store are null; close
-			// before anything touches them.
+			// before anything touches them. A window cannot be destroyed while it is still loading,
+			// so each close from here waits until loading is over.
 			if (lic == null)
 			{
-				Close();
+				BeginInvoke(new MethodInvoker(Close));
 				return;
 			}
 			Cursor.Current = Cursors.WaitCursor;
@@ -856,7 +857,7 @@ namespace PDAChannels {
 			// run without one.
 			if (tempLicKey == "")
 			{
-				Close();
+				BeginInvoke(new MethodInvoker(Close));
 				return;
 			}
 
@@ -936,7 +937,7 @@ namespace PDAChannels {
 			{
 				Cursor.Current = Cursors.Default;
 				MessageBox.Show("No connection to server is available!", "Error");
-				Close();
+				BeginInvoke(new MethodInvoker(Close));
 			}
 			Cursor.Current = Cursors.Default;
 
@@ -951,7 +952,7 @@ namespace PDAChannels {
 				{
 					Cursor.Current = Cursors.Default;
 					MessageBox.Show("No connection to server is available!", "Error");
-					Close();
+					BeginInvoke(new MethodInvoker(Close));
 				}
 			}
 
@@ -977,7 +978,7 @@ namespace PDAChannels {
 
 				if (tempLicKey == "")
 				{
-					Close();
+					BeginInvoke(new MethodInvoker(Close));
 					return;
 				}
 			}
@@ -1532,8 +1533,10 @@ namespace PDAChannels {
 		private void TickerCombo_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			// Shared by TickerCombo and ZipCombo; it passes the index of whichever combo raised
-			// the event to the active favorites.
-			Fav.SelectItem(((System.Windows.Forms.ComboBox)sender).SelectedIndex);
+			// the event to the active favorites. Removing the selected item leaves none (-1) for
+			// a moment, with nothing to show.
+			if (((System.Windows.Forms.ComboBox)sender).SelectedIndex >= 0)
+				Fav.SelectItem(((System.Windows.Forms.ComboBox)sender).SelectedIndex);
 		}
 
 		private void menuDeleteFav_Click(object sender, System.EventArgs e)

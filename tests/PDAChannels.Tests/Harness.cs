@@ -76,11 +76,11 @@ namespace PDAChannels.Tests
 			{
 				foreach (Form f in Application.OpenForms)
 				{
-					if (!f.Modal || answers.Count == 0)
-						continue;
-					if (answers.Peek()(f))
+					if (f.Modal && f.Visible && answers.Count > 0 && answers.Peek()(f))
+					{
 						answers.Dequeue();
-					break;
+						break;
+					}
 				}
 			};
 			timer.Start();
@@ -92,11 +92,27 @@ namespace PDAChannels.Tests
 			return this;
 		}
 
+		/// <summary>Answers the next dialog of type T.</summary>
+		public Dialogs Then<T>(Action<T> answer) where T : Form
+		{
+			return Then(f =>
+			{
+				if (!(f is T))
+					return false;
+				Seen.Add(f.Text);
+				// Run after this tick, so that a dialog the answer opens does not hold the timer.
+				f.BeginInvoke(new MethodInvoker(() => answer((T)f)));
+				return true;
+			});
+		}
+
 		/// <summary>Closes the next message box, keeping its text.</summary>
 		public Dialogs CloseMessage()
 		{
 			return Then(f =>
 			{
+				if (f.GetType().Name != "MessageBoxForm")
+					return false;
 				Seen.Add(MessageText(f));
 				f.Close();
 				return true;
