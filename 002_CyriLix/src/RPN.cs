@@ -169,7 +169,7 @@ namespace CyriLix
 					break;
 				case 6:
 					Get2Ops(out v1, out v2, c, i, key);
-					res = v2 & v1;
+					res = v2 | v1;
 					break;
 				case 7:
 					Get2Ops(out v1, out v2, c, i, key);
