@@ -205,9 +205,13 @@ namespace PDAChannels.Tests
 			Reach.Set(Form, "favCur", new FavCur(prefix + "FavCur.xml", Form));
 			Reach.Set(Form, "favWeather", new FavWeather(prefix + "FavWeather.xml", Form));
 			WebLicense license = Reach.Get<WebLicense>(Form, "license");
-			license.PopulateDefaults("WeatherUpd", ref Form.updWeather);
-			license.PopulateDefaults("StockUpd", ref Form.updStock);
-			license.PopulateDefaults("NewsUpd", ref Form.updNews);
+			int weather = 0, stock = 0, news = 0;
+			license.PopulateDefaults("WeatherUpd", ref weather);
+			license.PopulateDefaults("StockUpd", ref stock);
+			license.PopulateDefaults("NewsUpd", ref news);
+			Form.updWeather = weather;
+			Form.updStock = stock;
+			Form.updNews = news;
 			Reach.Call(Form, "CheckAutomaticUpdates");
 
 			ImageButton button = new ImageButton();
