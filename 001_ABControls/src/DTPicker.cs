@@ -146,17 +146,15 @@ namespace ABControls
 
             public string ToDBString()
             {
-                // Each field is turned into a string before formatting, and D4/D2/D3 apply only to
-                // integers, so no zero padding happens. For example, month 3 prints as "3", not
-                // "03".
+                // D4/D2/D3 pad each field with zeros, so month 3 prints as "03".
                 return string.Format("{0:D4}-{1:D2}-{2:D2} {3:D2}:{4:D2}:{5:D2}.{6:D3}",
-                    Year.ToString(), Month.ToString(), Day.ToString(),
-                    Hour.ToString(), Minute.ToString(), Second.ToString(), MilliSecond.ToString());
+                    Year, Month, Day, Hour, Minute, Second, MilliSecond);
             }
 
             public string ToDateString()
             {
-                // Output is month/day/year, such as "3/7/2024" with the same lack of padding.
+                // Output is month/day/year, such as "3/7/2024": each field is turned into a string
+                // first, so no zero padding happens.
                 return string.Format("{0:D4}/{1:D2}/{2:D4}", Month.ToString(), Day.ToString(), Year.ToString());
             }
         }
@@ -171,10 +169,10 @@ namespace ABControls
         {
             bool SetDTP_FormatRet = default;
             try {
-                // The format string goes as a UTF-16 char array to the wide message. ToCharArray
-                // adds no terminating null. The send result is ignored, so true only means no
-                // managed exception was thrown, and a null strFormat returns false.
-                SendMessageSTR(DTPr_hWnd, DTM_SETFORMATW, 0, strFormat.ToCharArray());
+                // The format string goes as a null-terminated char array to the wide message. The
+                // send result is ignored, so true only means no managed exception was thrown, and a
+                // null strFormat returns false.
+                SendMessageSTR(DTPr_hWnd, DTM_SETFORMATW, 0, strFormat.PadRight(strFormat.Length + 1, '\0').ToCharArray());
                 SetDTP_FormatRet = true;
             }
             catch (Exception ex) {
@@ -277,7 +275,7 @@ namespace ABControls
                 // The picker is created as a visible bordered child at 0,0 of the host, sized
                 // cWidth by cHeight. Because DTS_SHORTDATEFORMAT is zero, the style adds no bits
                 // and the control uses its default short date.
-                IntPtr retVal = CreateWindowEx(0, DATETIMEPICK_CLASS.ToCharArray(), "".ToCharArray(), WS_CHILD | WS_VISIBLE | DTS_SHORTDATEFORMAT | WS_BORDER, 0, 0, cWidth, cHeight, host_hWnd, 0, 0, null);
+                IntPtr retVal = CreateWindowEx(0, (DATETIMEPICK_CLASS + "\0").ToCharArray(), "\0".ToCharArray(), WS_CHILD | WS_VISIBLE | DTS_SHORTDATEFORMAT | WS_BORDER, 0, 0, cWidth, cHeight, host_hWnd, 0, 0, null);
 
                 // A zero handle means creation failed. DTPr_hWnd keeps its earlier value and the
                 // caller receives IntPtr.Zero.

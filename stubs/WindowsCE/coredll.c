@@ -179,10 +179,9 @@ static void destroy_window(HWND h)
     wnd->used = 0;
 }
 
-/* Names arrive with or without a terminating NUL, so they are compared by the known length. */
 static int same_name(const char *given, const char *known)
 {
-    return given != NULL && strncmp(given, known, strlen(known)) == 0;
+    return given != NULL && strcmp(given, known) == 0;
 }
 
 uint16_t RegisterClass(const WNDCLASS *wc)
@@ -347,9 +346,8 @@ static intptr_t date_picker(WINDOW *wnd, int32_t msg, uint32_t wparam, uintptr_t
         *(SYSTEMTIME *)lparam = wnd->time;
         return GDT_VALID;
     case DTM_SETFORMATW:
-        /* The format comes as characters with no terminator; keep what fits. */
-        snprintf(wnd->format, sizeof wnd->format, "%.*s", (int)sizeof wnd->format - 1,
-                 (const char *)lparam);
+        /* Keep what fits of the format. */
+        snprintf(wnd->format, sizeof wnd->format, "%s", (const char *)lparam);
         return 1;
     }
     return 0;
