@@ -386,7 +386,8 @@ namespace CyroTo.Controls
 			this.instNo = Browser.nInstance++;
 		}
 		/// <summary>
-		/// Releases the native handles so no later call sends messages to them.
+		/// Releases the native handles and the message window so no later call sends messages to
+		/// them.
 		/// </summary>
 		protected override void Dispose(bool bDispose){
 			if(hMidWnd != (IntPtr)0)
@@ -395,6 +396,7 @@ namespace CyroTo.Controls
 				this.hMidWnd = (IntPtr)0;
 				this.hHtmlWnd = (IntPtr)0;
 			}
+			if(bDispose) wnd.Dispose();
 			base.Dispose( bDispose );
 		}
 		#endregion
@@ -415,8 +417,10 @@ namespace CyroTo.Controls
 			// Get Form Window Handle
 			IntPtr hFormWnd = Browser.GetHWnd(this);
 
-			// Create the bowser window and pass the notify callback
-			hMidWnd = Browser.CreateBrowserWindow(hFormWnd, wnd.Hwnd);
+			// Create the bowser window and pass the notify callback; one left by a failed Init
+			// is used again
+			if(hMidWnd == (IntPtr)0)
+				hMidWnd = Browser.CreateBrowserWindow(hFormWnd, wnd.Hwnd);
 
 			Point loc = new Point(this.Location.X, this.Location.Y);
 			loc = this.PointToScreen(loc);

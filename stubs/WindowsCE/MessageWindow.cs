@@ -15,7 +15,7 @@ namespace Microsoft.WindowsCE.Forms
 		public IntPtr Result { get; set; }
 	}
 
-	public class MessageWindow
+	public class MessageWindow : IDisposable
 	{
 		delegate IntPtr WndProcDelegate(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
@@ -40,6 +40,8 @@ namespace Microsoft.WindowsCE.Forms
 		static extern IntPtr CreateWindowEx(uint dwExStyle, string lpClassName, string lpWindowName,
 			uint dwStyle, int x, int y, int nWidth, int nHeight, IntPtr hWndParent, int hMenu,
 			uint hInstance, string lpParam);
+		[DllImport("coredll.dll")]
+		static extern bool DestroyWindow(IntPtr hWnd);
 
 		// One window class for every MessageWindow; each window's messages go to its own object.
 		static readonly WndProcDelegate classProc = new WndProcDelegate(ClassWndProc);
@@ -57,6 +59,14 @@ namespace Microsoft.WindowsCE.Forms
 			hwnd = CreateWindowEx(0, ClassName, "", 0, 0, 0, 0, 0, IntPtr.Zero, 0, 0, null);
 			lock (windows)
 				windows[hwnd] = this;
+		}
+
+		/// <summary>Destroys the window; its messages go nowhere after this.</summary>
+		public void Dispose()
+		{
+			lock (windows)
+				windows.Remove(hwnd);
+			DestroyWindow(hwnd);
 		}
 
 		public IntPtr Hwnd

@@ -239,6 +239,14 @@ HWND CreateWindowExW(int32_t ex_style, const char *cls, const char *name, int32_
                           menu, (uint32_t)instance, param);
 }
 
+BOOL DestroyWindow(HWND h)
+{
+    if (window(h) == NULL)
+        return 0;
+    destroy_window(h);
+    return 1;
+}
+
 BOOL SetWindowPos(HWND h, int32_t after, int32_t x, int32_t y, int32_t cx, int32_t cy,
                   uint32_t flags)
 {
