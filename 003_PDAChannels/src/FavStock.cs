@@ -127,10 +127,15 @@ namespace PDAChannels
 				Save();
 
 				// Selection moves to the previous item, or stays at 0 when the first was deleted.
+				// Get rebuilds ticks and Stocks from the saved list, so they line up with the
+				// combo again.
 				if (--n < 0)
 					n = 0;
 				if (form.TickerCombo.Items.Count > 0)
-					form.TickerCombo.SelectedIndex = n;
+				{
+					selection = n;
+					Get();
+				}
 				else 
 				{
 					form.SetupMenu(false); 

@@ -29,8 +29,14 @@ namespace PDAChannels
 			file = Path.GetDirectoryName(new System.Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) +
 				   @"\" + fname;
 			XmlTextReader reader = new XmlTextReader(file);
-			doc.Load(reader);
-			reader.Close();
+			try
+			{
+				doc.Load(reader);
+			}
+			finally
+			{
+				reader.Close();
+			}
 		}
 
 		public int Interval
@@ -73,8 +79,8 @@ namespace PDAChannels
 					doc.DocumentElement.AppendChild(newElem);
 					doc.DocumentElement.LastChild.AppendChild(newText);
 
-					// An IOException from saving is swallowed below, which leaves the new element
-					// in memory but not on disk.
+					// An IOException from saving is reported below; the new element stays in
+					// memory but not on disk.
 					Save();
 
 					// Rebuild the visible list only while favourites are being shown.
@@ -85,14 +91,22 @@ namespace PDAChannels
 					}
 				}
 			}catch(IOException)
-			{}
+			{
+				MessageBox.Show("The item could not be saved", "Error");
+			}
 		}
 
 		internal void Save()
 		{
 			XmlTextWriter writer= new XmlTextWriter(file, Encoding.UTF8);
-			doc.Save(writer);
-			writer.Close();
+			try
+			{
+				doc.Save(writer);
+			}
+			finally
+			{
+				writer.Close();
+			}
 		}
 
 		public int Count

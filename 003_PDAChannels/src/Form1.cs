@@ -1334,9 +1334,9 @@ namespace PDAChannels {
 				com.innerhost.webs.zalvarix4.BusinessNews zalvarix4 = new com.innerhost.webs.zalvarix4.BusinessNews();
 				ShortNewsList = zalvarix4.GetLicIndustryNews(NewsList.Items[NewsList.SelectedIndex].ToString(), tempLicKey);
 				NewsScroll.Minimum = 0;
-				// The scroll bar value is used directly as the headline index, so the range is 0
-				// to Length - 1.
-				NewsScroll.Maximum = ShortNewsList == null ? 0 : ShortNewsList.Length - 1;
+				// The scroll bar value is used directly as the headline index. A user can scroll
+				// only to Maximum - LargeChange + 1, so that is Length - 1.
+				NewsScroll.Maximum = ShortNewsList == null ? 0 : ShortNewsList.Length + NewsScroll.LargeChange - 2;
 				NewsScroll.Value = 0;
 				// Called by hand so the first headline shows even if Value was already 0 and
 				// ValueChanged does not fire.
@@ -1560,14 +1560,11 @@ namespace PDAChannels {
 			form.NewsUpd.Text = updNews == 0 ? "" : updNews.ToString();
 			if (form.ShowDialog() == DialogResult.OK)
 			{
-				// A blank field keeps the current interval in memory, but the blank text is still
-				// saved to the store.
-				if (form.WeatherUpd.Text != "")
-					updWeather = int.Parse(form.WeatherUpd.Text);
-				if (form.StockUpd.Text != "")
-					updStock = int.Parse(form.StockUpd.Text);
-				if (form.NewsUpd.Text != "")
-					updNews = int.Parse(form.NewsUpd.Text);
+				// A blank field is zero, which stops those updates, as it is when read back from
+				// the store.
+				updWeather = form.WeatherUpd.Text == "" ? 0 : int.Parse(form.WeatherUpd.Text);
+				updStock = form.StockUpd.Text == "" ? 0 : int.Parse(form.StockUpd.Text);
+				updNews = form.NewsUpd.Text == "" ? 0 : int.Parse(form.NewsUpd.Text);
 				license.Set("WeatherUpd", form.WeatherUpd.Text);
 				license.Set("StockUpd", form.StockUpd.Text);
 				license.Set("NewsUpd", form.NewsUpd.Text);

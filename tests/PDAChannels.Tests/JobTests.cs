@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -198,10 +199,13 @@ namespace PDAChannels.Tests
 				Assert.Equal("Dec 13, 2004 10:00", c.Text("NewsTime"));
 				Assert.Equal("Central bank holds rates steady", c.Text("NewsText"));
 
+				// The user scrolls to the last headline with the scroll bar's down arrow.
 				Select(c.Form.NewsList, "Technology");
 				VScrollBar scroll = c.Get<VScrollBar>("NewsScroll");
-				Assert.Equal(2, scroll.Maximum);
-				scroll.Value = 2;
+				MethodInfo down = typeof(ScrollBar).GetMethod("SmallIncrement", BindingFlags.NonPublic | BindingFlags.Instance);
+				for (int i = 0; i < 5; i++)
+					down.Invoke(scroll, null);
+				Assert.Equal(2, scroll.Value);
 				Assert.Equal("Software company opens a new research centre", c.Text("NewsText"));
 				Assert.Equal("Dec 13, 2004 15:05", c.Text("NewsTime"));
 			}
@@ -323,7 +327,11 @@ namespace PDAChannels.Tests
 				c.Form.TickerCombo.SelectedIndex = 1;
 				Assert.Equal("Vodafone Group (London:VOD.L)", c.Text("Company"));
 
+				// Deleting the first shows the quote of the one that takes its place.
+				c.Form.TickerCombo.SelectedIndex = 0;
 				c.Click("menuDeleteFav");
+				Assert.Equal(new[] { "VOD.L" }, Favourites(c, "FavStock"));
+				Assert.Equal("Vodafone Group (London:VOD.L)", c.Text("Company"));
 				c.Click("menuDeleteFav");
 				Assert.Empty(Favourites(c, "FavStock"));
 				Assert.True(c.Form.TickerBox.Visible);
