@@ -34,14 +34,14 @@ namespace CyroTo.Controls
             // A negative id means the sender is not the HTML control; only the header is filled
             // and the string fields stay null.
             if (this.hdr.idFrom < 0) return;
-            IntPtr ptr2 = (IntPtr)Marshal.ReadInt32(address, 12);
-            this.szTarget = this.UnmarshalString(ptr2);
-            // 0x10 is offset 16; the fields follow the 12-byte header at 12, 16, 20 and 24.
-            ptr2 = (IntPtr)Marshal.ReadInt32(address, 0x10);
-            this.szData = this.UnmarshalString(ptr2);
+            // The fields follow the 12-byte header at 12, 16, 20 and 24.
+            IntPtr strPtr = (IntPtr)Marshal.ReadInt32(address, 12);
+            this.szTarget = this.UnmarshalString(strPtr);
+            strPtr = (IntPtr)Marshal.ReadInt32(address, 16);
+            this.szData = this.UnmarshalString(strPtr);
             this.dwCookieOrFlags = Marshal.ReadInt32(address, 20);
-            ptr2 = (IntPtr)Marshal.ReadInt32(address, 0x18);
-            this.szExInfo = this.UnmarshalString(ptr2);
+            strPtr = (IntPtr)Marshal.ReadInt32(address, 24);
+            this.szExInfo = this.UnmarshalString(strPtr);
         }
 
         /// <summary>
@@ -51,21 +51,20 @@ namespace CyroTo.Controls
         private unsafe string UnmarshalString(IntPtr p) {
             if (p == IntPtr.Zero) return null;
             int length = 0;
-            byte* ptr1 = (byte*)(void*)p;
+            byte* pByte = (byte*)(void*)p;
             // First pass counts bytes up to the terminator so the array can be sized exactly.
-            while (*ptr1++ != 0) {
+            while (*pByte++ != 0) {
                 length++;
             }
             byte[] bytes = new byte[length];
-            ptr1 = (byte*)(void*)p;
-            int num2 = 0;
-            while (*ptr1 != 0)
+            pByte = (byte*)(void*)p;
+            int index = 0;
+            while (*pByte != 0)
             {
-                bytes[num2++] = *ptr1++;
+                bytes[index++] = *pByte++;
             }
             // Bytes above 0x7F do not survive ASCII decoding.
-            System.Text.Encoding encoding = new System.Text.ASCIIEncoding();
-            return encoding.GetString(bytes, 0, length);
+            return Encoding.ASCII.GetString(bytes, 0, length);
         }
 	}
 	
@@ -126,6 +125,7 @@ namespace CyroTo.Controls
 		const int SWP_SHOWWINDOW = 0x0040; // Show the window
 		const int SWP_HIDEWINDOW = 0x0080; // Hide the window
 		
+		const int WM_CLOSE					= 0x0010;
 		const int WM_USER					= (0x0400);
 		const int DTM_ADDTEXTW				= (WM_USER + 102);
 		const int DTM_ENDOFSOURCE			= (WM_USER + 104);
@@ -251,7 +251,7 @@ namespace CyroTo.Controls
 			get { return contextMenu; }
 			set { contextMenu = value; 
 				if(hHtmlWnd != IntPtr.Zero)
-					PostMessage(hHtmlWnd, DTM_ENABLECONTEXTMENU, 0, contextMenu ? (uint)1 : (uint)0);
+					PostMessage(hHtmlWnd, DTM_ENABLECONTEXTMENU, 0, contextMenu ? 1u : 0u);
 			}
 		}
 		bool cleartype = false;
@@ -259,7 +259,7 @@ namespace CyroTo.Controls
 			get { return cleartype; }
 			set { cleartype = value; 
 				if(hHtmlWnd != IntPtr.Zero)
-					PostMessage(hHtmlWnd, DTM_ENABLECLEARTYPE, 0, cleartype ? (uint)1 : (uint)0); 
+					PostMessage(hHtmlWnd, DTM_ENABLECLEARTYPE, 0, cleartype ? 1u : 0u); 
 			}
 		}
 		bool noscripting = false;
@@ -380,8 +380,8 @@ namespace CyroTo.Controls
 		#region Constructor/Destructor
 		public Browser() {
 			wnd = new BrowserMessageWindow(this);
-			this.hMidWnd = (IntPtr)0;
-			this.hHtmlWnd = (IntPtr)0;
+			this.hMidWnd = IntPtr.Zero;
+			this.hHtmlWnd = IntPtr.Zero;
 			// Post-increment gives the first control 0, so its child id is 10.
 			this.instNo = Browser.nInstance++;
 		}
@@ -390,24 +390,24 @@ namespace CyroTo.Controls
 		/// them.
 		/// </summary>
 		protected override void Dispose(bool bDispose){
-			if(hMidWnd != (IntPtr)0)
+			if(hMidWnd != IntPtr.Zero)
 			{
-				SendMessage(hMidWnd, SWP_NOACTIVATE, 0, 0);
-				this.hMidWnd = (IntPtr)0;
-				this.hHtmlWnd = (IntPtr)0;
+				SendMessage(hMidWnd, WM_CLOSE, 0, 0);
+				this.hMidWnd = IntPtr.Zero;
+				this.hHtmlWnd = IntPtr.Zero;
 			}
 			if(bDispose) wnd.Dispose();
 			base.Dispose( bDispose );
 		}
 		#endregion
 
-		#region Method Implimentations
+		#region Method Implementations
 		/// <summary>
 		/// Idempotent: returns true at once if the HTML window already exists. Must be called after
 		/// the control has a parent form, since the handle comes from mouse capture.
 		/// </summary>
 		public bool Init() {
-			if(hHtmlWnd != (IntPtr)0) return true;
+			if(hHtmlWnd != IntPtr.Zero) return true;
 			string curModule = Assembly.GetExecutingAssembly().GetName().CodeBase + "\0";
 			uint hInst = Browser.GetModuleHandle(curModule);
 			// InitHTMLControl returning 0 means the HTML class could not be registered; no windows
@@ -417,9 +417,9 @@ namespace CyroTo.Controls
 			// Get Form Window Handle
 			IntPtr hFormWnd = Browser.GetHWnd(this);
 
-			// Create the bowser window and pass the notify callback; one left by a failed Init
+			// Create the browser window and pass the notify callback; one left by a failed Init
 			// is used again
-			if(hMidWnd == (IntPtr)0)
+			if(hMidWnd == IntPtr.Zero)
 				hMidWnd = Browser.CreateBrowserWindow(hFormWnd, wnd.Hwnd);
 
 			Point loc = new Point(this.Location.X, this.Location.Y);
@@ -440,11 +440,11 @@ namespace CyroTo.Controls
 			if(noselection) style = style | HS_NOSELECTION;
 			if(noscroll) style = style | HS_NOSCROLL;
 			// Create the child IE4 control window
-			hHtmlWnd = CreateWindowEx(0, "DISPLAYCLASS" + (char)0, ""+(char)0, style, 0, 0,
+			hHtmlWnd = CreateWindowEx(0, "DISPLAYCLASS\0", "\0", style, 0, 0,
 				Size.Width, Size.Height, hMidWnd, (IDC_HTMLVIEW + instNo), hInst, null);
 			// If we successfully created the window, then show it, apply the
 			// settings and return true, otherwise, return false
-			if(hHtmlWnd != (IntPtr)0) {
+			if(hHtmlWnd != IntPtr.Zero) {
 				Browser.ShowWindow(hHtmlWnd, 1);
 				Browser.UpdateWindow(hHtmlWnd);
 				Browser.SetForegroundWindow(hHtmlWnd);
@@ -462,12 +462,12 @@ namespace CyroTo.Controls
 		/// Default (-1) leaves the control's own text size; any other level is posted as 0 to 4.
 		/// </summary>
 		private void ZoomUpdate() {
-			if(hHtmlWnd == (IntPtr)0) return;
+			if(hHtmlWnd == IntPtr.Zero) return;
 			if(zoom != ZoomLevel.Default)
 				Browser.PostMessage(hHtmlWnd, DTM_ZOOMLEVEL, 0, (uint)zoom);
 		}
 		private void BorderUpdated() {
-			if(hHtmlWnd == (IntPtr)0) return;
+			if(hHtmlWnd == IntPtr.Zero) return;
 			uint style = Browser.GetWindowLong(hHtmlWnd, GWL_STYLE);
 			// A zero style means the read failed, so nothing is written.
 			if(style != 0) {
@@ -482,15 +482,15 @@ namespace CyroTo.Controls
 			}
 		}
 		private void SizeLocationUpdated() {
-			if(hHtmlWnd == (IntPtr)0) return;
+			if(hHtmlWnd == IntPtr.Zero) return;
 			Point loc = new Point(this.Location.X, this.Location.Y);
 			// Parent must be set here, or this throws.
 			loc = this.Parent.PointToScreen(loc);
 			if(Visible) {
 				Browser.SetWindowPos(hMidWnd, HWND_TOP, loc.X, loc.Y,
-					Size.Width, Size.Height, HS_NOIMAGES);
+					Size.Width, Size.Height, SWP_SHOWWINDOW);
 				Browser.SetWindowPos(hHtmlWnd, HWND_TOP, 0, 0,
-					Size.Width, Size.Height, HS_NOIMAGES);
+					Size.Width, Size.Height, SWP_SHOWWINDOW);
 			} else {
 				Browser.SetWindowPos(hMidWnd, HWND_TOP, loc.X, loc.Y,
 					Size.Width, Size.Height, 0);
@@ -500,13 +500,13 @@ namespace CyroTo.Controls
 		}
 		public void Hide() {
 			base.Visible = false;
-			if(hHtmlWnd == (IntPtr)0) return;
+			if(hHtmlWnd == IntPtr.Zero) return;
 			Browser.SetWindowPos(hMidWnd, HWND_TOP, 0, 0, 0, 0,
 				SWP_NOSIZE + SWP_NOMOVE + SWP_NOZORDER + SWP_HIDEWINDOW);
 		}
 		public void Show() {
 			base.Visible = true;
-			if(hHtmlWnd == (IntPtr)0) return;
+			if(hHtmlWnd == IntPtr.Zero) return;
 			Browser.SetWindowPos(hMidWnd, HWND_TOP, 0, 0, 0, 0,
 				SWP_NOSIZE + SWP_NOMOVE + SWP_NOZORDER + SWP_SHOWWINDOW);
 		}
@@ -514,28 +514,28 @@ namespace CyroTo.Controls
 		/// Reloads the address in Text, bypassing cached copies.
 		/// </summary>
 		public override void Refresh() {
-			if(hHtmlWnd == (IntPtr)0) return;
+			if(hHtmlWnd == IntPtr.Zero) return;
 			this.Navigate(this.Text, NavigationFlags.NAVIGATEFLAG_REFRESH);
 			Browser.SetForegroundWindow(hHtmlWnd);
 		}
 		private void Navigate(string url) {
-			if(hHtmlWnd == (IntPtr)0) return;
+			if(hHtmlWnd == IntPtr.Zero) return;
 			this.Text = url;
-			string temp = url+(char)0;
+			string temp = url + "\0";
 			this.Navigate(temp, (NavigationFlags)0);
 			Browser.SetForegroundWindow(hHtmlWnd);
 		}
 		public void Navigate(string url, NavigationFlags flag) {
 			// Ignores empty input and a bare terminator; url must not be null.
-			if(hHtmlWnd == (IntPtr)0 || url.Length == 0 || url == "\0") return;
+			if(hHtmlWnd == IntPtr.Zero || url.Length == 0 || url == "\0") return;
 			if(this.Visible)
 				Browser.SetWindowPos(hMidWnd, HWND_TOP, 0, 0, 0, 0,
 					SWP_NOSIZE + SWP_NOMOVE + SWP_NOZORDER + SWP_SHOWWINDOW);
 			string temp = url;
 			// The native side expects a terminated string, so one terminator is added unless
 			// present.
-			if(url[url.Length-1] != 0)
-				temp = temp + (char)0;
+			if(url[url.Length-1] != '\0')
+				temp = temp + "\0";
 			// Posted, so the call returns before loading starts.
 			Browser.PostStrMessage(hHtmlWnd, DTM_NAVIGATE, (uint)flag, temp);
 		}
@@ -543,17 +543,17 @@ namespace CyroTo.Controls
 		/// Sent, not posted, so the text has been added before the end-of-source marker follows.
 		/// </summary>
 		public void ShowHtml(string html) {
-			if(hHtmlWnd == (IntPtr)0) return;
+			if(hHtmlWnd == IntPtr.Zero) return;
 			Browser.SendStrMessage(hHtmlWnd, DTM_ADDTEXTW, 0, html);
 			Browser.SendMessage(hHtmlWnd, DTM_ENDOFSOURCE, 0, 0);
 		}
 		public void Stop() {
-			if(this.hHtmlWnd == (IntPtr)0) return;
+			if(this.hHtmlWnd == IntPtr.Zero) return;
 			Browser.SendMessage(this.hHtmlWnd, DTM_STOP, 0, 0);
 			Browser.SetForegroundWindow(this.hHtmlWnd);
 		}
 		public void Clear() {
-			if(this.hHtmlWnd == (IntPtr)0) return;
+			if(this.hHtmlWnd == IntPtr.Zero) return;
 			PostMessage(this.hHtmlWnd, DTM_CLEAR, 0, 0);
 			Browser.SetForegroundWindow(this.hHtmlWnd);
 		}

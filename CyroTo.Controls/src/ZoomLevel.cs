@@ -10,6 +10,6 @@ namespace CyroTo.Controls
 		Medium = 2,
 		Large = 3,
 		Largest = 4,
-		Default = -0x01,
+		Default = -1,
 	}
 }
