@@ -167,33 +167,29 @@ namespace ABControls
 
         public bool SetDTP_Format(string strFormat)
         {
-            bool SetDTP_FormatRet = default;
             try {
                 // The format string goes as a null-terminated char array to the wide message. The
                 // send result is ignored, so true only means no managed exception was thrown, and a
                 // null strFormat returns false.
                 SendMessageSTR(DTPr_hWnd, DTM_SETFORMATW, 0, strFormat.PadRight(strFormat.Length + 1, '\0').ToCharArray());
-                SetDTP_FormatRet = true;
+                return true;
             }
-            catch (Exception ex) {
-                SetDTP_FormatRet = false;
+            catch (Exception) {
+                return false;
             }
-
-            return SetDTP_FormatRet;
         }
 
         private string getAPI_Error()
         {
-            string getAPI_ErrorRet = default;
             try {
                 // Only meaningful straight after an import declared with SetLastError, before any
                 // other native call.
-                getAPI_ErrorRet = "Last WinAPI error No. was: " + Marshal.GetLastWin32Error();
+                return "Last WinAPI error No. was: " + Marshal.GetLastWin32Error();
             }
-            catch (Exception ex) {
+            catch (Exception) {
             }
 
-            return getAPI_ErrorRet;
+            return null;
         }
 
         public void SetDTPFocus()
@@ -218,8 +214,7 @@ namespace ABControls
         {
             get
             {
-                DateTime returnValue = getDTP_Time();
-                return returnValue;
+                return getDTP_Time();
             }
         }
 
@@ -237,28 +232,27 @@ namespace ABControls
                 // wParam 0 is GDT_VALID: the control takes the date given.
                 SendMessageSystemTime(DTPr_hWnd, DTM_SETSYSTEMTIME, 0, ourTime);
             }
-            catch (Exception ex) {
+            catch (Exception) {
             }
         }
 
         private DateTime getDTP_Time()
         {
-            DateTime getDTP_TimeRet = default;
             // SystemTime is a class, so the marshaller passes it by reference and the control
             // writes the selected date straight into these fields.
             SystemTime ourTime = new SystemTime();
             try {
                 SendMessageSystemTime(DTPr_hWnd, DTM_GETSYSTEMTIME, 0, ourTime);
                 // A failed DTM_GETSYSTEMTIME leaves the fields zero, and month and day of zero
-                // make the DateTime constructor throw, so the catch returns default(DateTime). The
+                // make the DateTime constructor throw, so the catch leads to DateTime.MinValue. The
                 // null branch is never taken, because ourTime was allocated just above and the
                 // call cannot replace the reference.
-                getDTP_TimeRet = ourTime is null ? DateTime.Now : new DateTime(ourTime.Year, ourTime.Month, ourTime.Day);
+                return ourTime is null ? DateTime.Now : new DateTime(ourTime.Year, ourTime.Month, ourTime.Day);
             }
-            catch (Exception ex) {
+            catch (Exception) {
             }
 
-            return getDTP_TimeRet;
+            return DateTime.MinValue;
         }
 
         public IntPtr Load_DTPicker(IntPtr host_hWnd, int cWidth, int cHeight)
@@ -269,8 +263,7 @@ namespace ABControls
             iccex.dwICC = ICC_DATE_CLASSES;
 
             // init the needed DTP classes
-            bool InitCommonControlsExRet = InitCommonControlsEx(ref iccex);
-            IntPtr Load_DTPickerRet = default;
+            InitCommonControlsEx(ref iccex);
             try {
                 // The picker is created as a visible bordered child at 0,0 of the host, sized
                 // cWidth by cHeight. Because DTS_SHORTDATEFORMAT is zero, the style adds no bits
@@ -280,21 +273,18 @@ namespace ABControls
                 // A zero handle means creation failed. DTPr_hWnd keeps its earlier value and the
                 // caller receives IntPtr.Zero.
                 if (IntPtr.Zero.Equals(retVal)) {
-                    Load_DTPickerRet = IntPtr.Zero;
-                    return Load_DTPickerRet;
+                    return IntPtr.Zero;
                 }
 
                 // Every other member sends to this handle, so they only act on a control after a
                 // successful load. Calling Load_DTPicker again moves them to the new control and
                 // leaves the previous window in place.
                 DTPr_hWnd = retVal;
-                Load_DTPickerRet = retVal;
+                return retVal;
             }
-            catch (Exception ex) {
-                Load_DTPickerRet = IntPtr.Zero;
+            catch (Exception) {
+                return IntPtr.Zero;
             }
-
-            return Load_DTPickerRet;
         }
     }
 }
