@@ -26,7 +26,7 @@ namespace PDAChannels
 			foreach( XmlNode xItem in doc.DocumentElement.ChildNodes) 
 			{
 				i++;
-				form.ZipCombo.Items.Add(xItem.InnerText.ToString());
+				form.ZipCombo.Items.Add(xItem.InnerText);
 			}
 
 			if (i > 0) 

@@ -1006,8 +1006,7 @@ namespace PDAChannels {
 		{
 			SetupMenu(menuGetFav.Checked);
 
-			int sel = tabControl1.SelectedIndex;
-			switch(sel)
+			switch(tabControl1.SelectedIndex)
 			{
 				case 0:
 					WeatherTab();
@@ -1187,17 +1186,17 @@ namespace PDAChannels {
 			Update();
 		}
 
-		internal void ShowStock(com.innerhost.webs.zalvarix1.Stock Stocks)
+		internal void ShowStock(com.innerhost.webs.zalvarix1.Stock stock)
 		{
 			Company.Text = String.Format("{0} ({1}:{2})",
-				Stocks.CompanyName, Stocks.StockExchange, Stocks.Symbol);
-			Trade.Text = "Last Trade: " + Stocks.LastPrice;
-			TradeTime.Text = "Trade Time: " + Stocks.LastTradeDate + "  " + Stocks.LastTradeTime;
+				stock.CompanyName, stock.StockExchange, stock.Symbol);
+			Trade.Text = "Last Trade: " + stock.LastPrice;
+			TradeTime.Text = "Trade Time: " + stock.LastTradeDate + "  " + stock.LastTradeTime;
 			lblChange.Visible = true;
-			Change.Text = String.Format("{0} ({1})", Stocks.PriceChange, Stocks.PercentageChange);
+			Change.Text = String.Format("{0} ({1})", stock.PriceChange, stock.PercentageChange);
 
 			// Throws on a non-numeric change; GetStocks catches it and then returns null.
-			double dChange = double.Parse(Stocks.PriceChange);
+			double dChange = double.Parse(stock.PriceChange);
 			if (dChange > 0)
 				Change.ForeColor = System.Drawing.Color.Green;
 			else if (dChange < 0)
@@ -1205,13 +1204,13 @@ namespace PDAChannels {
 			else
 				Change.ForeColor = System.Drawing.Color.Black;
 
-			PrevClose.Text = "Previous Close: " + Stocks.PreviousClose;
+			PrevClose.Text = "Previous Close: " + stock.PreviousClose;
 			BidAsk.Text = String.Format("Open: {0} Bid: {1} Ask: {2}",
-				Stocks.TodayOpen, Stocks.BidPrice, Stocks.AskPrice);
-			Volume.Text = "Volume: " + Stocks.Volume;
-			DayRange.Text = "Day Range: " + Stocks.DayRange;
-			AvgDailyVol.Text = "Average Daily Volume: " + Stocks.AvgDialyVol;
-			Dividend.Text = String.Format("Dividend: {0} P/E: {1}", Stocks.Dividend, Stocks.PE);
+				stock.TodayOpen, stock.BidPrice, stock.AskPrice);
+			Volume.Text = "Volume: " + stock.Volume;
+			DayRange.Text = "Day Range: " + stock.DayRange;
+			AvgDailyVol.Text = "Average Daily Volume: " + stock.AvgDialyVol;
+			Dividend.Text = String.Format("Dividend: {0} P/E: {1}", stock.Dividend, stock.PE);
 		}
 
 		internal com.innerhost.webs.zalvarix1.Stock[] GetStocks(string[] ticks)
@@ -1219,11 +1218,11 @@ namespace PDAChannels {
 			Cursor.Current = Cursors.WaitCursor;
 			// A suffix is added only when the selector is enabled and not on "US". For example,
 			// ticker "ABC" with market code "XX" is sent as "ABC.XX".
-			bool bUS = (Markets.Enabled) && (MarketCodeList[Markets.SelectedIndex] != "US");
+			bool bAddSuffix = (Markets.Enabled) && (MarketCodeList[Markets.SelectedIndex] != "US");
 			string[] tick = new string[ticks.Length];
 			for (int i = 0; i < ticks.Length; i++)
 			{
-				if (bUS)
+				if (bAddSuffix)
 					tick[i] = ticks[i] + "." + MarketCodeList[Markets.SelectedIndex];
 				else
 					tick[i] = ticks[i];
@@ -1262,9 +1261,7 @@ namespace PDAChannels {
 			if (TickerBox.Visible)
 			{
 				PrepareStock();
-				string[] ticker = new string[1];
-				ticker[0] = TickerBox.Text;
-				GetStocks(ticker);
+				GetStocks(new string[] {TickerBox.Text});
 			}
 			else
 				Fav.Refresh();
