@@ -11,9 +11,10 @@ using Xunit;
 namespace PDAChannels.Tests
 {
 	/// <summary>
-	/// The jobs of PDA Channels, each from where the user starts it to what the window shows.
+	/// What a user does with PDA Channels, each from where the user starts it to what the window
+	/// shows.
 	/// </summary>
-	public class JobTests
+	public class ProgramTests
 	{
 		static void Tab(Channels c, int index)
 		{
