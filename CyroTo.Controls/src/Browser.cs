@@ -51,13 +51,13 @@ namespace CyroTo.Controls
         private unsafe string UnmarshalString(IntPtr p) {
             if (p == IntPtr.Zero) return null;
             int length = 0;
-            byte* pByte = (byte*)(void*)p;
+            byte* pByte = (byte*)p;
             // First pass counts bytes up to the terminator so the array can be sized exactly.
             while (*pByte++ != 0) {
                 length++;
             }
             byte[] bytes = new byte[length];
-            pByte = (byte*)(void*)p;
+            pByte = (byte*)p;
             int index = 0;
             while (*pByte != 0)
             {
